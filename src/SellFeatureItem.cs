@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using ICSharpCode.SharpZipLib.Zip;
+using Pritatro.Common.LogUtility;
+using CMT.ResourceManager;
+using System.Collections;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Tetra.FeatureRepository
+{
+    /// <summary>
+    /// The setters reject null, and the getters turn a default (null) field into an empty string.
+    /// </summary>
+    public struct SellFeatureItem
+    {
+        private string _featureName;
+        private string _id;
+        private int _itmFeatureId;
+
+        /// <exception cref="System.ArgumentNullException"></exception>
+        public string ID
+        {
+            get
+            {
+                return _id ?? string.Empty;
+            }
+            internal set
+            {
+                if (value == null)
+                {
+                    throw new ArgumentNullException("value");
+                }
+
+                _id = value;
+            }
+        }
+
+        /// <exception cref="System.ArgumentNullException"></exception>
+        public string Name
+        {
+            get
+            {
+                return _featureName ?? string.Empty;
+            }
+            internal set
+            {
+                if (value == null)
+                {
+                    throw new ArgumentNullException("value");
+                }
+
+                _featureName = value;
+            }
+        }
+
+        /// <summary>
+        /// FactoryName shares the _id field with ID, so setting either one changes both.
+        /// </summary>
+        public string FactoryName
+        {
+            get
+            {
+                return _id ?? string.Empty;
+            }
+            internal set
+            {
+                if (value == null)
+                {
+                    throw new ArgumentNullException("value");
+                }
+
+                _id = value;
+            }
+        }
+
+        public int ItmFeatureID
+        {
+            get { return _itmFeatureId; }
+            internal set { _itmFeatureId = value; }
+        }
+
+        public bool IsValid
+        {
+            get
+            {
+                // On a default instance, _id is null and Trim throws a NullReferenceException; the
+                // getters above do not apply to fields.
+                return !(string.IsNullOrEmpty(_id.Trim()) || string.IsNullOrEmpty(_featureName.Trim()));
+            }
+        }
+
+        /// <exception cref="System.ArgumentException">thrown if any one parameter is empty string</exception>
+        /// <exception cref="System.ArgumentNullException"></exception>
+        internal SellFeatureItem(string id, string name, int itmFeatureID)
+        {
+            // A null argument throws a NullReferenceException from Trim, not an
+            // ArgumentNullException. A value made only of spaces throws an ArgumentException.
+            if (string.IsNullOrEmpty(id.Trim()))
+            {
+                throw new ArgumentException("id is null or empty", "id");
+            }
+
+            if (string.IsNullOrEmpty(name.Trim()))
+            {
+                throw new ArgumentException("name is null or empty", "name");
+            }
+
+            _id = id;
+            _featureName = name;
+            _itmFeatureId = itmFeatureID;
+        }
+    }
+
+    public class SellFeatureItemCollection : IEnumerable<SellFeatureItem>
+    {
+        #region IEnumerable<SellFeatureItem> Members
+
+        public IEnumerator<SellFeatureItem> GetEnumerator()
+        {
+            // Enumeration always throws; the collection holds no items.
+            throw new NotSupportedException();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        #endregion IEnumerable<SellFeatureItem> Members
+    }
+}
