@@ -150,8 +150,7 @@ namespace Tetra.FeatureRepository
                     break;
                 }
 
-                // The format string references index {1} while only one argument is passed.
-                LogManager.GetLogger("Exp_Logger").UserOperation("ActivateFeatures failed,retry {1}", i);
+                LogManager.GetLogger("Exp_Logger").UserOperation("ActivateFeatures failed,retry {0}", i);
                 Thread.Sleep(10000);
             }
 

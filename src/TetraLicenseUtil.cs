@@ -26,12 +26,12 @@ namespace Tetra.FeatureRepository
         public static PELRAVEL.ProxyInfo ComposeProxyInfo(NetworkSettings proxyObject)
         {
             // Every field is filled from the settings; only the server URL depends on the type.
-            // The proxy server URL is set only for SpecificProxy and is empty otherwise.
+            // The proxy server URL is set only for SelfDefinedProxy and is empty otherwise.
             // Authentication is requested exactly when a user name is given.
             return new PELRAVEL.ProxyInfo()
             {
                 proxyRequired = true,
-                proxyServerURL = proxyObject.ProxyType == ProxyType.SpecificProxy ? proxyObject.ProxyAdress : string.Empty,
+                proxyServerURL = proxyObject.ProxyType == ProxyType.SelfDefinedProxy ? proxyObject.ProxyAdress : string.Empty,
                 proxyPort = proxyObject.ProxyPort,
                 userName = proxyObject.ProxyUserName,
                 password = proxyObject.ProxyPassword,
