@@ -86,8 +86,8 @@ namespace Pritatro.Common.LogUtility
 
         private void Write(string level, string text, Exception exception)
         {
-            Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2} {3}{4}",
-                DateTime.Now, _name, level, text, exception == null ? string.Empty : " " + exception);
+            Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2} {3}{4}", DateTime.Now, _name, level, text,
+                exception == null ? string.Empty : " (" + exception.GetType().FullName + ": " + exception.Message + ")");
         }
     }
 }
