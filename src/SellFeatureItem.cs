@@ -16,6 +16,7 @@ namespace Tetra.FeatureRepository
     {
         private string _featureName;
         private string _id;
+        private string _factoryName;
         private int _itmFeatureId;
 
         /// <exception cref="System.ArgumentNullException"></exception>
@@ -54,14 +55,11 @@ namespace Tetra.FeatureRepository
             }
         }
 
-        /// <summary>
-        /// FactoryName shares the _id field with ID, so setting either one changes both.
-        /// </summary>
         public string FactoryName
         {
             get
             {
-                return _id ?? string.Empty;
+                return _factoryName ?? string.Empty;
             }
             internal set
             {
@@ -70,7 +68,7 @@ namespace Tetra.FeatureRepository
                     throw new ArgumentNullException("value");
                 }
 
-                _id = value;
+                _factoryName = value;
             }
         }
 
@@ -84,9 +82,9 @@ namespace Tetra.FeatureRepository
         {
             get
             {
-                // On a default instance, _id is null and Trim throws a NullReferenceException; the
-                // getters above do not apply to fields.
-                return !(string.IsNullOrEmpty(_id.Trim()) || string.IsNullOrEmpty(_featureName.Trim()));
+                // The getters turn a default (null) field into an empty string, so a default
+                // instance is not valid.
+                return !(string.IsNullOrEmpty(ID.Trim()) || string.IsNullOrEmpty(Name.Trim()));
             }
         }
 
@@ -108,6 +106,7 @@ namespace Tetra.FeatureRepository
 
             _id = id;
             _featureName = name;
+            _factoryName = null;
             _itmFeatureId = itmFeatureID;
         }
     }

@@ -110,11 +110,11 @@ namespace Tetra.FeatureRepository
             Point point = MousePosition;
             Rectangle workingArea = new Rectangle();
             workingArea = Screen.GetWorkingArea(this);
-            // Only the bottom edge is checked: with a working height of 1040, a window height of
-            // 300 and the cursor at Y 900, the window is placed at Y 740.
-            if (point.Y + this.Height > workingArea.Height)
+            // Only the bottom edge is checked: with a working area bottom of 1040, a window height
+            // of 300 and the cursor at Y 900, the window is placed at Y 740.
+            if (point.Y + this.Height > workingArea.Bottom)
             {
-                this.Location = new Point(point.X, workingArea.Height - this.Height);
+                this.Location = new Point(point.X, workingArea.Bottom - this.Height);
             }
             else 
             {

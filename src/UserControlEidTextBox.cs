@@ -211,7 +211,7 @@ namespace Tetra.FeatureRepository {
 
                 // A null entry marks the ID as queried; the worker overwrites it with the list or
                 // null.
-                entilementDetailList[eidText] = null;
+                lock (entilementDetailList) { entilementDetailList[eidText] = null; }
                 queryEntitlementWorker.RunWorkerAsync(eidText);
             }
         }
@@ -229,19 +229,19 @@ namespace Tetra.FeatureRepository {
                         } else {
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.NOFOUND);
                         }
-                        entilementDetailList[eidText] = el;
+                        lock (entilementDetailList) { entilementDetailList[eidText] = el; }
                     } catch (CommonException e1) {
                         // Only the not-found error code maps to NOFOUND; every other failure maps
                         // to ERROR, which selects the connection-failed message.
                         if (e1.ErrorCode.Equals(CommonErrorCode.LM_ENTITLEMENT_NOT_FOUND)) {
-                            entilementDetailList[eidText] = null;
+                            lock (entilementDetailList) { entilementDetailList[eidText] = null; }
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.NOFOUND);
                         } else {
-                            entilementDetailList[eidText] = null;
+                            lock (entilementDetailList) { entilementDetailList[eidText] = null; }
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.ERROR);
                         }
                     } catch {
-                        entilementDetailList[eidText] = null;
+                        lock (entilementDetailList) { entilementDetailList[eidText] = null; }
                         e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.ERROR);
                     }
                 }

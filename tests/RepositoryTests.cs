@@ -20,6 +20,8 @@ namespace Tetra.FeatureRepository.Tests
             SellFeatureItem encryption = items.Single(i => i.ID == "SF_AIR_ENCRYPTION");
             Assert.Equal("Air Interface Encryption", encryption.Name);
             Assert.Equal(101, encryption.ItmFeatureID);
+            Assert.True(encryption.IsValid);
+            Assert.False(default(SellFeatureItem).IsValid);
         }
 
         [Fact]
