@@ -82,12 +82,12 @@ namespace Tetra.FeatureRepository
             if (obj is NetworkSettings)
             {
                 NetworkSettings tempObj = (NetworkSettings)obj;
-                // Every string field but the password is compared ordinally and ignoring case, and a
-                // null string matches only another null. So settings that differ only in letter case
-                // outside the password are equal, and the same holds for == and !=.
+                // Every string field, the password included, is compared ordinally and ignoring
+                // case, and a null string matches only another null. So settings that differ only
+                // in letter case are equal, and the same holds for == and !=.
                 if (this.IsUseProxy != tempObj.IsUseProxy ||
                     !string.Equals(this.ProxyAdress, tempObj.ProxyAdress, StringComparison.OrdinalIgnoreCase) ||
-                    !string.Equals(this.ProxyPassword, tempObj.ProxyPassword, StringComparison.Ordinal) ||
+                    !string.Equals(this.ProxyPassword, tempObj.ProxyPassword, StringComparison.OrdinalIgnoreCase) ||
                     !string.Equals(this.ProxyPort, tempObj.ProxyPort, StringComparison.OrdinalIgnoreCase) ||
                     !string.Equals(this.ProxyUserName, tempObj.ProxyUserName, StringComparison.OrdinalIgnoreCase) ||
                     !this.ProxyType.Equals(tempObj.ProxyType) ||

@@ -93,7 +93,7 @@ namespace Tetra.FeatureRepository.Tests
         public void NetworkSettingsEqualityIgnoresCase()
         {
             NetworkSettings a = new NetworkSettings { IsUseProxy = true, ProxyAdress = "Proxy.Local", ProxyPassword = "Secret", LicenseServerAddr = "HTTP://127.0.0.1/" };
-            NetworkSettings b = new NetworkSettings { IsUseProxy = true, ProxyAdress = "proxy.local", ProxyPassword = "Secret", LicenseServerAddr = "http://127.0.0.1/" };
+            NetworkSettings b = new NetworkSettings { IsUseProxy = true, ProxyAdress = "proxy.local", ProxyPassword = "secret", LicenseServerAddr = "http://127.0.0.1/" };
             NetworkSettings c = b;
             c.ProxyType = ProxyType.SystemProxy;
 
