@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using ICSharpCode.SharpZipLib.Zip;
 using Pritatro.Common.LogUtility;
 using Pritatro.Common.Communication.TetraUtility;
 using CMT.ResourceManager;
@@ -259,7 +257,7 @@ namespace Tetra.FeatureRepository
         private void LoadFeatureInformation()
         {
             string[] featureInfos = CMT.Tetra.PackManager.PackManagerSingleton.Instance.GetMetadata(
-                Pritatro.Common.Communication.TetraUtility.MetadataType.License, null, FEATURE_INFO_FILENAME, null, null, null);
+                MetadataType.License, null, FEATURE_INFO_FILENAME, null, null, null);
             // With no packaged file the catalogue stays empty; every lookup then returns 0 or an
             // empty string.
             if (featureInfos.Length == 0)
@@ -423,7 +421,7 @@ namespace Tetra.FeatureRepository
 
                 catch (Exception ex)
                 {
-                    Pritatro.Common.LogUtility.LogManager.GetLogger("Feature_Logger").Error(ex, "Load Entitlement encounter an error!");
+                    LogManager.GetLogger("Feature_Logger").Error(ex, "Load Entitlement encounter an error!");
                     return false;
                 }
             }

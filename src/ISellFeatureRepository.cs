@@ -1,7 +1,6 @@
 namespace Tetra.FeatureRepository
 {
     using System.Collections.Generic;
-    using Tetra.Functional.Constants;
 
     /// <summary>
     /// Store of paid features whose remaining counts can be read, charged and reset; ids map

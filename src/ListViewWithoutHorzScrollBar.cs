@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Runtime.ConstrainedExecution;
 using Pritatro.Common.LogUtility;
 
 namespace Tetra.FeatureRepository

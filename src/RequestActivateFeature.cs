@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using ICSharpCode.SharpZipLib.Zip;
-using Pritatro.Common.Communication.TetraUtility;
 
 namespace Tetra.FeatureRepository
 {

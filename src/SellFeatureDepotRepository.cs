@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Security.Cryptography;
-using ICSharpCode.SharpZipLib.Zip;
-using Pritatro.Common.LogUtility;
 using CMT.ResourceManager;
 using System.Xml;
 using System.Diagnostics.CodeAnalysis;
 using Pritatro.Common.Communication.TetraUtility;
-using CMT.Base;
 
 
 namespace Tetra.FeatureRepository
@@ -197,7 +193,7 @@ namespace Tetra.FeatureRepository
         private void LoadFeatureInformation()
         {
             string[] featureInfos = CMT.Tetra.PackManager.PackManagerSingleton.Instance.GetMetadata(
-                Pritatro.Common.Communication.TetraUtility.MetadataType.License,
+                MetadataType.License,
                 null, FEATURE_INFO_FILENAME, null, null, null);
             // Unlike the other repositories there is no empty check; a missing file throws an
             // IndexOutOfRangeException here.

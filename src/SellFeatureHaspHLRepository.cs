@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
-using ICSharpCode.SharpZipLib.Zip;
-using Pritatro.Common.LogUtility;
 using CMT.ResourceManager;
 using System.Xml;
-using System.Diagnostics.CodeAnalysis;
 using Pritatro.Common.Communication.TetraUtility;
 
 
@@ -187,7 +182,7 @@ namespace Tetra.FeatureRepository
         private void LoadFeatureInformation()
         {
             string[] featureInfos = CMT.Tetra.PackManager.PackManagerSingleton.Instance.GetMetadata(
-                Pritatro.Common.Communication.TetraUtility.MetadataType.License, null, FEATURE_INFO_FILENAME, null, null, null);
+                MetadataType.License, null, FEATURE_INFO_FILENAME, null, null, null);
 
             if (featureInfos.Length == 0)
             {

@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using ICSharpCode.SharpZipLib.Zip;
-using Pritatro.Common.LogUtility;
-using CMT.ResourceManager;
 using System.Collections;
-using System.Diagnostics.CodeAnalysis;
 
 namespace Tetra.FeatureRepository
 {

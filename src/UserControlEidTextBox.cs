@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
-using System.Text;
 using System.Windows.Forms;
 using commonLicensing;
 using Pritatro.Common.CustomException;
 using CMT.ResourceManager;
 using Tetra.FeatureRepository.Properties;
-using Tetra.FeatureRepository;
 using System.Text.RegularExpressions;
 
 namespace Tetra.FeatureRepository {
