@@ -10,7 +10,7 @@ namespace Tetra.FeatureRepository
     public class ActivationResult
     {
         private System.Collections.Generic.Dictionary<int, bool> featureActivationTable = new System.Collections.Generic.Dictionary<int, bool>();
-        private System.Collections.Generic.Dictionary<int, Exception> deatureActivationExceptionTable = new System.Collections.Generic.Dictionary<int, Exception>();
+        private System.Collections.Generic.Dictionary<int, Exception> featureActivationExceptionTable = new System.Collections.Generic.Dictionary<int, Exception>();
         private System.Collections.Generic.Dictionary<int, RequestActivateFeature> requestFeatureStatus = new System.Collections.Generic.Dictionary<int, RequestActivateFeature>();
 
         public System.Collections.Generic.Dictionary<int, RequestActivateFeature> RequestActivateFeature
@@ -27,8 +27,8 @@ namespace Tetra.FeatureRepository
 
         public System.Collections.Generic.Dictionary<int, Exception> FeatureActivationExceptionTable
         {
-            get { return this.deatureActivationExceptionTable; }
-            set { this.deatureActivationExceptionTable = value; }
+            get { return this.featureActivationExceptionTable; }
+            set { this.featureActivationExceptionTable = value; }
         }
 
         public byte[] LicenseBinary { get; set; }

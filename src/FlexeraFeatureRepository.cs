@@ -310,20 +310,20 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                FlexeraSellFeatureInformation item_info;
+                FlexeraSellFeatureInformation itemInfo;
 
-                item_info = new FlexeraSellFeatureInformation();
+                itemInfo = new FlexeraSellFeatureInformation();
                 {
-                    item_info.ID = id;
-                    item_info.ITMFeatureID = itmFeatureId;
-                    item_info.Name = name;
+                    itemInfo.ID = id;
+                    itemInfo.ITMFeatureID = itmFeatureId;
+                    itemInfo.Name = name;
                 };
 
                 // The first valid entry wins; later entries that repeat an ID, name or iTM ID are
                 // dropped silently.
-                if (ValidateItem(_sellfeatureInformations, item_info))
+                if (ValidateItem(_sellfeatureInformations, itemInfo))
                 {
-                    _sellfeatureInformations.Add(id, item_info);
+                    _sellfeatureInformations.Add(id, itemInfo);
                 }
             }
         }
@@ -478,7 +478,7 @@ namespace Tetra.FeatureRepository
             // Adds up availableCount and totalCount for each product ID taken from the product
             // name. Example: two distinct activations for product 12 with available 3 and 5 give a
             // featureAvailableCount of 8.
-            Dictionary<int, TetraSellingFeatureInfo> _featureInfoDictionary = new Dictionary<int, TetraSellingFeatureInfo>();
+            Dictionary<int, TetraSellingFeatureInfo> featureInfoDictionary = new Dictionary<int, TetraSellingFeatureInfo>();
 
             activationIdList.Clear();
             foreach (List<commonLicensing.EntitlementResponseItem> responseItems in entitlementIdResponseDics.Values)
@@ -501,7 +501,7 @@ namespace Tetra.FeatureRepository
                     }
 
                     activationIdList.Add(item.activationId);
-                    if (!_featureInfoDictionary.ContainsKey(productId))
+                    if (!featureInfoDictionary.ContainsKey(productId))
                     {
                         var featureInfo = new TetraSellingFeatureInfo();
                         ((MSI.FeatureInfo)featureInfo).featureName = item.productName;
@@ -509,17 +509,17 @@ namespace Tetra.FeatureRepository
                         featureInfo.featureCount += item.totalCount;
                         featureInfo.iTMFeatureID = productId;
 
-                        _featureInfoDictionary.Add(featureInfo.iTMFeatureID, featureInfo);
+                        featureInfoDictionary.Add(featureInfo.iTMFeatureID, featureInfo);
                     }
                     else
                     {
-                        _featureInfoDictionary[productId].featureAvailableCount += item.availableCount;
-                        _featureInfoDictionary[productId].featureCount += item.totalCount;
+                        featureInfoDictionary[productId].featureAvailableCount += item.availableCount;
+                        featureInfoDictionary[productId].featureCount += item.totalCount;
                     }
                 }
             }
 
-            return new List<TetraSellingFeatureInfo>(_featureInfoDictionary.Values);
+            return new List<TetraSellingFeatureInfo>(featureInfoDictionary.Values);
         }
 
         /// <summary>

@@ -159,13 +159,13 @@ namespace Tetra.FeatureRepository
                     var result = new Dictionary<string, object>();
                     // A key handle is opened on each read and not disposed, which is why CA2000 is
                     // suppressed.
-                    Tetra.Huts.IHut k = Tetra.Huts.HutCreator.GetHut(Tetra.Huts.Hv.HIDS_3_6);
-                    result.Add(Constants.HaspType, k.Xht());
-                    result.Add(Constants.HaspID, k.Xid().ToString());
+                    Tetra.Huts.IHut haspKey = Tetra.Huts.HutCreator.GetHut(Tetra.Huts.Hv.HIDS_3_6);
+                    result.Add(Constants.HaspType, haspKey.Xht());
+                    result.Add(Constants.HaspID, haspKey.Xid().ToString());
                     // Formatted as four hex digits, padded with zeros: 10 becomes "000A".
-                    result.Add(Constants.HaspVersion, k.Xv().ToString("X4"));
-                    result.Add(Constants.HaspCreateDate, k.Xd().ToShortDateString());
-                    result.Add(Constants.HaspCof, k.Xc());
+                    result.Add(Constants.HaspVersion, haspKey.Xv().ToString("X4"));
+                    result.Add(Constants.HaspCreateDate, haspKey.Xd().ToShortDateString());
+                    result.Add(Constants.HaspCof, haspKey.Xc());
 
                     return result;
                 }
@@ -228,18 +228,18 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                HaspSellFeatureInformation item_info;
-                item_info = new HaspSellFeatureInformation();
+                HaspSellFeatureInformation itemInfo;
+                itemInfo = new HaspSellFeatureInformation();
                 {
-                    item_info.ID = id;
-                    item_info.Offset = offset;
-                    item_info.Name = name;
-                    item_info.iTMFeatureID = itmFeatureId;
+                    itemInfo.ID = id;
+                    itemInfo.Offset = offset;
+                    itemInfo.Name = name;
+                    itemInfo.iTMFeatureID = itmFeatureId;
 
                 };
-                if (ValidateItem(_sellfeatureInformations, item_info))
+                if (ValidateItem(_sellfeatureInformations, itemInfo))
                 {
-                    _sellfeatureInformations.Add(id, item_info);
+                    _sellfeatureInformations.Add(id, itemInfo);
                 }
             }
         }

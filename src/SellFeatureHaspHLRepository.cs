@@ -229,21 +229,21 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                HaspSellFeatureInformation item_info;
+                HaspSellFeatureInformation itemInfo;
 
                 // No iTMFeatureID is read here, so every entry keeps 0, and the iTM lookups below
                 // throw instead.
-                item_info = new HaspSellFeatureInformation();
+                itemInfo = new HaspSellFeatureInformation();
                 {
-                    item_info.ID = id;
-                    item_info.Offset = offset;
-                    item_info.Name = name;
+                    itemInfo.ID = id;
+                    itemInfo.Offset = offset;
+                    itemInfo.Name = name;
 
                 };
 
-                if (ValidateItem(_sellfeatureInformations, item_info))
+                if (ValidateItem(_sellfeatureInformations, itemInfo))
                 {
-                    _sellfeatureInformations.Add(id, item_info);
+                    _sellfeatureInformations.Add(id, itemInfo);
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Tetra.FeatureRepository
         /// <summary>
         /// Gets the proxy type used to connect to the server
         /// </summary>
-        private static ProxyType PorxyType
+        private static ProxyType ProxyType
         {
             get
             {
@@ -135,7 +135,7 @@ namespace Tetra.FeatureRepository
                 ProxyPort = OptionsDatabaseSingleton.Instance.GetValue("OPTIONS_LICENSE_SECTION", "OPT_LICENSE_PROXY_PORT"),
                 ProxyUserName = OptionsDatabaseSingleton.Instance.GetValue("OPTIONS_LICENSE_SECTION", "OPT_LICENSE_PROXY_USERNAME"),
                 ProxyPassword = OptionsDatabaseSingleton.Instance.GetValue("OPTIONS_LICENSE_SECTION", "OPT_LICENSE_PROXY_PASSWORD"),
-                ProxyType = PorxyType,
+                ProxyType = ProxyType,
                 LicenseServerAddr = OptionsDatabaseSingleton.Instance.GetValue("OPTIONS_LICENSE_SECTION", "OPT_LICENSE_SERVER_URL")
             };
         }

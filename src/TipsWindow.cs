@@ -57,11 +57,11 @@ namespace Tetra.FeatureRepository
         private void SetGridViewSize()
         {
             this.dataGridViewTip.Width = 0;
-            int dataGridViewWith = 0;
+            int dataGridViewWidth = 0;
             int dataGridViewHeight = 0;
             foreach (DataGridViewColumn col in dataGridViewTip.Columns)
             {
-                dataGridViewWith += col.Width;
+                dataGridViewWidth += col.Width;
             }
             foreach (DataGridViewRow row in dataGridViewTip.Rows)
             {
@@ -75,7 +75,7 @@ namespace Tetra.FeatureRepository
             }
             // Adds 20 pixels to the summed column widths: columns of 100, 80 and 80 give a width
             // of 280.
-            this.dataGridViewTip.Width = dataGridViewWith + 20;
+            this.dataGridViewTip.Width = dataGridViewWidth + 20;
             this.dataGridViewTip.Height = dataGridViewTip.ColumnHeadersHeight + dataGridViewHeight + 10;
         }
 

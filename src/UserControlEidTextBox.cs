@@ -43,7 +43,7 @@ namespace Tetra.FeatureRepository {
         /// <summary>
         ///  persistence previewed entitlementIDList. This increases the speed of preview action.
         /// </summary>
-        private Dictionary<string, EntitlementList> entilementDetailList = new Dictionary<string, EntitlementList>();
+        private Dictionary<string, EntitlementList> entitlementDetailList = new Dictionary<string, EntitlementList>();
         enum QueryResult {
             SUCCESS,
             NOFOUND,
@@ -166,19 +166,19 @@ namespace Tetra.FeatureRepository {
             string strPattern = @"^[a-fA-F0-9]{8}-[a-fA-F0-9]{4}-[a-fA-F0-9]{4}-[a-fA-F0-9]{4}-[a-fA-F0-9]{12}$";
             RegexOptions options = RegexOptions.None;
             Regex regex = new Regex(strPattern, options);
-            String inputtext = (sender as TextBox).Text.Trim();
-            Boolean isInputMatch = regex.IsMatch(inputtext);
+            String inputText = (sender as TextBox).Text.Trim();
+            Boolean isInputMatch = regex.IsMatch(inputText);
             // Subscribers get the result of the format check, but preview is not gated on it, so
             // any non-empty text enables preview.
             if (TextChangedEvent != null) {
-                var x = new TextChangedEventEventArgs();
-                x.isMatchInputCheck = isInputMatch;
-                x.Text = this.eidTextBox.Text;
-                TextChangedEvent.Invoke(this, x);
+                var eventArgs = new TextChangedEventEventArgs();
+                eventArgs.isMatchInputCheck = isInputMatch;
+                eventArgs.Text = this.eidTextBox.Text;
+                TextChangedEvent.Invoke(this, eventArgs);
             }
             //Change the display of entitlementIcon.
 
-            if (string.IsNullOrEmpty(inputtext)) {
+            if (string.IsNullOrEmpty(inputText)) {
                 SetIconType(IconType.NONE);
                 SetToolTipInfo("");
             } else {
@@ -186,10 +186,10 @@ namespace Tetra.FeatureRepository {
                 SetToolTipInfo(ResourceServiceSingleton.LanguageResource().GetString("__Functional_SellingFeature_LeftClick_to_Preview"));
             }
             //Delete corresponding record from dictionary when EID changed.
-            lock (entilementDetailList) {
+            lock (entitlementDetailList) {
                 // Every edit drops all cached results, so each preview after an edit queries
                 // again.
-                entilementDetailList.Clear();
+                entitlementDetailList.Clear();
             }
         }
 
@@ -208,7 +208,7 @@ namespace Tetra.FeatureRepository {
 
                 // A null entry marks the ID as queried; the worker overwrites it with the list or
                 // null.
-                lock (entilementDetailList) { entilementDetailList[eidText] = null; }
+                lock (entitlementDetailList) { entitlementDetailList[eidText] = null; }
                 queryEntitlementWorker.RunWorkerAsync(eidText);
             }
         }
@@ -219,26 +219,26 @@ namespace Tetra.FeatureRepository {
                 // Lookups run one at a time across all workers of this control.
                 lock (locker) {
                     try {
-                        EntitlementList el = TetraLicenseAdapter.GetEntitlementDetails(eidText);
+                        EntitlementList entitlementList = TetraLicenseAdapter.GetEntitlementDetails(eidText);
                         // A list with no items counts as not found, but it is still cached.
-                        if (el != null && el.entitlementItems.Count > 0) {
+                        if (entitlementList != null && entitlementList.entitlementItems.Count > 0) {
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.SUCCESS);
                         } else {
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.NOFOUND);
                         }
-                        lock (entilementDetailList) { entilementDetailList[eidText] = el; }
+                        lock (entitlementDetailList) { entitlementDetailList[eidText] = entitlementList; }
                     } catch (CommonException e1) {
                         // Only the not-found error code maps to NOFOUND; every other failure maps
                         // to ERROR, which selects the connection-failed message.
                         if (e1.ErrorCode.Equals(CommonErrorCode.LM_ENTITLEMENT_NOT_FOUND)) {
-                            lock (entilementDetailList) { entilementDetailList[eidText] = null; }
+                            lock (entitlementDetailList) { entitlementDetailList[eidText] = null; }
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.NOFOUND);
                         } else {
-                            lock (entilementDetailList) { entilementDetailList[eidText] = null; }
+                            lock (entitlementDetailList) { entitlementDetailList[eidText] = null; }
                             e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.ERROR);
                         }
                     } catch {
-                        lock (entilementDetailList) { entilementDetailList[eidText] = null; }
+                        lock (entitlementDetailList) { entitlementDetailList[eidText] = null; }
                         e.Result = new Tuple<string, QueryResult>(eidText, QueryResult.ERROR);
                     }
                 }
@@ -258,18 +258,18 @@ namespace Tetra.FeatureRepository {
                 // TextChanged stays.
                 return;
             }
-            EntitlementList el = null;
+            EntitlementList entitlementList = null;
             // Check the task is cancelled by user, or able to query result.
-            lock (entilementDetailList) {
-                if (entilementDetailList.ContainsKey(eidQueried)) {
-                    el = entilementDetailList[eidQueried];
+            lock (entitlementDetailList) {
+                if (entitlementDetailList.ContainsKey(eidQueried)) {
+                    entitlementList = entitlementDetailList[eidQueried];
                 }
             }
             // A non-empty cached list shows the table; null or empty shows the error icon, and the
             // message is chosen by the query outcome.
-            if (el != null && el.entitlementItems.Count > 0) {
+            if (entitlementList != null && entitlementList.entitlementItems.Count > 0) {
                 SetIconType(IconType.FINISHED);
-                SetToolTipInfo(el);
+                SetToolTipInfo(entitlementList);
             } else {
                 SetIconType(IconType.ERROR);
                 if (result.Item2 == QueryResult.ERROR) {
