@@ -310,13 +310,11 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                FlexeraSellFeatureInformation itemInfo;
-
-                itemInfo = new FlexeraSellFeatureInformation();
+                FlexeraSellFeatureInformation itemInfo = new FlexeraSellFeatureInformation
                 {
-                    itemInfo.ID = id;
-                    itemInfo.ITMFeatureID = itmFeatureId;
-                    itemInfo.Name = name;
+                    ID = id,
+                    ITMFeatureID = itmFeatureId,
+                    Name = name
                 };
 
                 // The first valid entry wins; later entries that repeat an ID, name or iTM ID are
@@ -504,7 +502,7 @@ namespace Tetra.FeatureRepository
                     if (!featureInfoDictionary.ContainsKey(productId))
                     {
                         var featureInfo = new TetraSellingFeatureInfo();
-                        ((MSI.FeatureInfo)featureInfo).featureName = item.productName;
+                        featureInfo.featureName = item.productName;
                         featureInfo.featureAvailableCount += item.availableCount;
                         featureInfo.featureCount += item.totalCount;
                         featureInfo.iTMFeatureID = productId;

@@ -228,14 +228,12 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                HaspSellFeatureInformation itemInfo;
-                itemInfo = new HaspSellFeatureInformation();
+                HaspSellFeatureInformation itemInfo = new HaspSellFeatureInformation
                 {
-                    itemInfo.ID = id;
-                    itemInfo.Offset = offset;
-                    itemInfo.Name = name;
-                    itemInfo.iTMFeatureID = itmFeatureId;
-
+                    ID = id,
+                    Offset = offset,
+                    Name = name,
+                    iTMFeatureID = itmFeatureId
                 };
                 if (ValidateItem(_sellfeatureInformations, itemInfo))
                 {

@@ -217,7 +217,7 @@ namespace Tetra.FeatureRepository
                 int offset;
                 // An entry without an integer Offset is skipped, because there would be no counter
                 // to read.
-                if (!element.HasAttribute(OFFSET_ATTR) || !int.TryParse(element.GetAttribute("Offset"), out offset))
+                if (!element.HasAttribute(OFFSET_ATTR) || !int.TryParse(element.GetAttribute(OFFSET_ATTR), out offset))
                 {
                     continue;
                 }
@@ -229,16 +229,13 @@ namespace Tetra.FeatureRepository
                     continue;
                 }
 
-                HaspSellFeatureInformation itemInfo;
-
                 // No iTMFeatureID is read here, so every entry keeps 0, and the iTM lookups below
                 // throw instead.
-                itemInfo = new HaspSellFeatureInformation();
+                HaspSellFeatureInformation itemInfo = new HaspSellFeatureInformation
                 {
-                    itemInfo.ID = id;
-                    itemInfo.Offset = offset;
-                    itemInfo.Name = name;
-
+                    ID = id,
+                    Offset = offset,
+                    Name = name
                 };
 
                 if (ValidateItem(_sellfeatureInformations, itemInfo))

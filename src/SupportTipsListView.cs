@@ -80,10 +80,9 @@ namespace Tetra.FeatureRepository
         /// <param name="textColor"> the info text color</param>
         public void DisplaySupportInformation(SupportInformationType supportInfoType, string additionalMessage, Color textColor)
         {
-            string strSupportInfo = string.Empty;
             // The resource named after the enum value is used as a format string, with
             // additionalMessage filling {0}; the empty default leaves that placeholder blank.
-            strSupportInfo = string.Format(ResourceServiceSingleton.LanguageResource().GetString(supportInfoType.ToString()),
+            string strSupportInfo = string.Format(ResourceServiceSingleton.LanguageResource().GetString(supportInfoType.ToString()),
                 additionalMessage);
             DisplaySupportInformation(strSupportInfo, textColor);
         }

@@ -108,8 +108,7 @@ namespace Tetra.FeatureRepository
         private void SetTipWindowLocation()
         {
             Point point = MousePosition;
-            Rectangle workingArea = new Rectangle();
-            workingArea = Screen.GetWorkingArea(this);
+            Rectangle workingArea = Screen.GetWorkingArea(this);
             // Only the bottom edge is checked: with a working area bottom of 1040, a window height
             // of 300 and the cursor at Y 900, the window is placed at Y 740.
             if (point.Y + this.Height > workingArea.Bottom)

@@ -164,8 +164,7 @@ namespace Tetra.FeatureRepository {
             // The pattern requires 8-4-4-4-12 hex digits, for example
             // "0f1e2d3c-4b5a-6978-8a9b-acbdcedf0011".
             string strPattern = @"^[a-fA-F0-9]{8}-[a-fA-F0-9]{4}-[a-fA-F0-9]{4}-[a-fA-F0-9]{4}-[a-fA-F0-9]{12}$";
-            RegexOptions options = RegexOptions.None;
-            Regex regex = new Regex(strPattern, options);
+            Regex regex = new Regex(strPattern);
             String inputText = (sender as TextBox).Text.Trim();
             Boolean isInputMatch = regex.IsMatch(inputText);
             // Subscribers get the result of the format check, but preview is not gated on it, so
